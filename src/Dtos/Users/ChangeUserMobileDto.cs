@@ -1,0 +1,19 @@
+using SeldeLia.DevKit.Core.Attributes;
+using SeldeLia.DevKit.Identity.Resources;
+using SeldeLia.DevKit.Core.Resources;
+using System.ComponentModel.DataAnnotations;
+
+namespace SeldeLia.DevKit.Identity.Dtos.Users
+{
+    /// <summary>
+    /// The display name comes from IdentityResource key User_Mobile, and the error texts from
+    /// CoreResource keys Required and Invalid.
+    /// </summary>
+    public class ChangeUserMobileDto
+    {
+        [Display(Name = "User_Mobile", ResourceType = typeof(IdentityResource))]
+        [Required(ErrorMessageResourceName = "Required", ErrorMessageResourceType = typeof(CoreResource))]
+        [ValidateMobile(ErrorMessageResourceName = "Invalid", ErrorMessageResourceType = typeof(CoreResource))]
+        public string Mobile { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using SeldeLia.DevKit.Application.Commands;
+using SeldeLia.DevKit.Core.Attributes;
+using SeldeLia.DevKit.Core.Helpers;
+using SeldeLia.DevKit.Core.Resources;
+using SeldeLia.DevKit.Identity.Resources;
+using System.ComponentModel.DataAnnotations;
+
+namespace SeldeLia.DevKit.Identity.UseCases.Users.ChangeUserMobile
+{
+    /// <summary>
+    /// The new mobile must be present and pass the mobile format check before reaching the handler.
+    /// </summary>
+    internal class ChangeUserMobileRequest : BaseCommand
+    {
+        public ChangeUserMobileRequest(string mobile)
+        {
+            Mobile = mobile;
+        }
+
+        [Display(Name = nameof(IdentityResource.User_Mobile), ResourceType = typeof(IdentityResource))]
+        [Required(ErrorMessageResourceName = nameof(CoreResource.Required),
+            ErrorMessageResourceType = typeof(CoreResource))]
+        [ValidateMobile(ErrorMessageResourceName = nameof(CoreResource.Invalid),
+            ErrorMessageResourceType = typeof(CoreResource))]
+        public string Mobile { get; }
+    }
+}
