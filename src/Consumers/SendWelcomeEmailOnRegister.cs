@@ -1,6 +1,7 @@
 using System.Net;
 using SeldeLia.DevKit.Application.Srvices;
 using SeldeLia.DevKit.Contracts.Dtos.Settings;
+using SeldeLia.DevKit.Contracts.IntegrationEvents;
 using SeldeLia.DevKit.Contracts.Models;
 using SeldeLia.DevKit.Contracts.Services;
 using SeldeLia.DevKit.Identity.Domain.Users;

@@ -21,3 +21,10 @@ public class IdentityAdminUserSettings
     public string Mobile { get; set; } = null!;
     public string Password { get; set; } = null!;
 }
+
+/// <summary>
+/// Settings of the external login providers; no member is read yet.
+/// </summary>
+public class IdentityExternalLoginsSettings
+{
+}
