@@ -9,7 +9,10 @@ using SeldeLia.DevKit.Contracts.Dtos.Settings;
 using SeldeLia.DevKit.Infrastructure.Mapping;
 using SeldeLia.DevKit.Infrastructure.Services;
 using SeldeLia.DevKit.Identity;
+using SeldeLia.DevKit.Identity.Domain.Users;
+using SeldeLia.DevKit.Identity.Dtos.Account;
 using SeldeLia.DevKit.Identity.Infrastructure;
+using SeldeLia.DevKit.Identity.Services.Users;
 
 namespace Identity.Tests;
 
@@ -93,6 +96,24 @@ public sealed class TestHost : IDisposable
         _scopes.Add(scope);
         return scope.ServiceProvider.GetRequiredService<T>();
     }
+
+    /// <summary>
+    /// Registers a plain user through IUserService and returns the new user's id.
+    /// </summary>
+    public async Task<string> RegisterUser(string name, string email, string password = "Password-1")
+    {
+        var result = await Service<IUserService>().RegisterUser(new RegisterUserDto { Name = name, Email = email, Password = password });
+        Assert.True(result.IsSuccess, string.Join(" ", result.Errors));
+        return result.Value!.EntityId;
+    }
+
+    public async Task<string> AdminId() => (await Service<IUserRepository>().GetByEmailAsync(AdminEmail))!.Id;
+
+    /// <summary>
+    /// The code at the end of the last message sent to the contact.
+    /// </summary>
+    public string LastCode(string contact) =>
+        (Emails.Sent.LastOrDefault(e => e.To == contact)?.Body ?? Sms.Sent.Last(s => s.Mobile == contact).Message).Split(' ')[^1];
 
     public void Dispose()
     {
