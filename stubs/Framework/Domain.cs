@@ -17,10 +17,7 @@ namespace SeldeLia.DevKit.Domain.Exceptions
             : base(string.Format(ResourceText.Get(key, resourceType) ?? key,
                 (placeholders ?? []).Select(p => (object)p.Text).ToArray()))
         {
-            Key = key;
         }
-
-        public string Key { get; }
     }
 }
 
