@@ -61,6 +61,7 @@ public class RepositoryTests : IDisposable
             u.CreateOtp(_passwordService, "1234", "ann@example.com", OtpType.Confirmation);
         });
 
+        Assert.Equal("CB_Users", _host.Service<IdentityDbContext>().Users.CollectionNamespace.CollectionName);
         Assert.Equal("Ann", user.Name);
         Assert.Equal("+15551112222", user.Mobile);
         Assert.Equal(["editor"], user.Roles);
