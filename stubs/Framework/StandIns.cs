@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using SeldeLia.DevKit.Application.Srvices;
 using SeldeLia.DevKit.Contracts.Dtos;
@@ -143,23 +144,28 @@ namespace SeldeLia.DevKit.Infrastructure.Services
             services.AddSingleton(configuration.GetSection("MongoDb").Get<MongoDbSettings>() ?? new MongoDbSettings());
             services.AddSingleton(configuration.GetSection("Application").Get<ApplicationSettings>() ?? new ApplicationSettings());
             services.AddScoped<IRequestDispatcher, RequestDispatcher>();
-            services.AddSingleton<CurrentUser>();
-            services.AddSingleton<ICurrentUser>(provider => provider.GetRequiredService<CurrentUser>());
-            services.AddSingleton<SettingAccessorService>();
-            services.AddSingleton<ISettingAccessorService>(provider => provider.GetRequiredService<SettingAccessorService>());
-            services.AddSingleton<EmailService>();
-            services.AddSingleton<IEmailService>(provider => provider.GetRequiredService<EmailService>());
-            services.AddSingleton<SmsService>();
-            services.AddSingleton<ISmsService>(provider => provider.GetRequiredService<SmsService>());
+            services.AddShared<ICurrentUser, CurrentUser>();
+            services.AddShared<ISettingAccessorService, SettingAccessorService>();
+            services.AddShared<IEmailService, EmailService>();
+            services.AddShared<ISmsService, SmsService>();
             services.AddSingleton<IEncryptionService, EncryptionService>();
-            services.AddSingleton<RoleAccessorService>();
-            services.AddSingleton<IRoleAccessorService>(provider => provider.GetRequiredService<RoleAccessorService>());
-            services.AddSingleton<IPermissionAccessorService>(provider => provider.GetRequiredService<RoleAccessorService>());
-            services.AddSingleton<OrderAccessorService>();
-            services.AddSingleton<IOrderAccessorService>(provider => provider.GetRequiredService<OrderAccessorService>());
-            services.AddSingleton<SubscriptionAccessorService>();
-            services.AddSingleton<ISubscriptionAccessorService>(provider => provider.GetRequiredService<SubscriptionAccessorService>());
+            services.AddShared<IRoleAccessorService, RoleAccessorService>();
+            services.AddShared<IPermissionAccessorService, RoleAccessorService>();
+            services.AddShared<IOrderAccessorService, OrderAccessorService>();
+            services.AddShared<ISubscriptionAccessorService, SubscriptionAccessorService>();
             return services;
+        }
+
+        /// <summary>
+        /// One instance of the stand-in, resolved both as itself (for the host to read or fill)
+        /// and as the service.
+        /// </summary>
+        private static void AddShared<TService, TStandIn>(this IServiceCollection services)
+            where TService : class
+            where TStandIn : class, TService
+        {
+            services.TryAddSingleton<TStandIn>();
+            services.AddSingleton<TService>(provider => provider.GetRequiredService<TStandIn>());
         }
     }
 }
