@@ -26,6 +26,8 @@ namespace SeldeLia.DevKit.Infrastructure.Database
     /// </summary>
     public abstract class MongoDbContext
     {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> _indexedDatabases = new();
+
         static MongoDbContext()
         {
             // Domain types keep their setters private and some have no parameterless constructor:
@@ -48,7 +50,9 @@ namespace SeldeLia.DevKit.Infrastructure.Database
                 property.SetValue(this, getCollection.Invoke(Database, [prefix + property.Name, null]));
             }
 
-            CreateIndexes();
+            // A context is made for each scope; its indexes are created once per database.
+            if (_indexedDatabases.TryAdd($"{GetType().FullName}|{settings.ConnectionString}|{settings.DatabaseName}", true))
+                CreateIndexes();
         }
 
         protected IMongoDatabase Database { get; }
