@@ -75,8 +75,12 @@ internal static class Query
         _ => throw new NotSupportedException($"query operator {element.Name}"),
     };
 
+    /// <summary>
+    /// An $elemMatch of operators applies to the member itself; one of fields (or of $and, $or,
+    /// $nor) applies to the member as a document.
+    /// </summary>
     private static bool MatchesElement(BsonValue item, BsonDocument condition) =>
-        condition.ElementCount > 0 && condition.GetElement(0).Name.StartsWith('$') && !condition.GetElement(0).Name.StartsWith("$and") && !condition.GetElement(0).Name.StartsWith("$or")
+        condition.ElementCount > 0 && condition.GetElement(0).Name is ['$', ..] and not ("$and" or "$or" or "$nor")
             ? MatchesCondition([item], condition)
             : item is BsonDocument document && Matches(document, condition);
 
