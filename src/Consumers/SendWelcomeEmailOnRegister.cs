@@ -46,15 +46,15 @@ namespace SeldeLia.DevKit.Identity.Consumers
 
         public async Task Handle(UserRegistered request, CancellationToken cancellationToken)
         {
-            SendWelcomeEmail(request.Email, request.Name);
+            await SendWelcomeEmail(request.Email, request.Name);
         }
 
         public async Task Handle(UserRegisteredWithoutPassword request, CancellationToken cancellationToken)
         {
-            SendWelcomeEmail(request.Email, request.Name);
+            await SendWelcomeEmail(request.Email, request.Name);
         }
 
-        private void SendWelcomeEmail(string email, string name)
+        private async Task SendWelcomeEmail(string email, string name)
         {
             // When the setting is turned off, registration still completes; only the email is
             // skipped.
@@ -73,7 +73,7 @@ namespace SeldeLia.DevKit.Identity.Consumers
                             .Replace("{USER_NAME}", WebUtility.HtmlEncode(name))
                             .Replace("{APPLICATION_NAME}", _applicationSettings.Default.Name)
                             .Replace("{USER_EMAIL}", WebUtility.HtmlEncode(email));
-            _emailService.Send(email, subject, body, isBodyHtml: true);
+            await _emailService.Send(email, subject, body, isBodyHtml: true);
             _logger.LogInformation("Sent welcome email to {UserEmail}", email);
         }
     }

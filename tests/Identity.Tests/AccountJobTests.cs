@@ -1,4 +1,6 @@
 using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using SeldeLia.DevKit.Application.Srvices;
 using SeldeLia.DevKit.Contracts.Services;
 using SeldeLia.DevKit.Identity.Domain.Users;
 using SeldeLia.DevKit.Identity.Dtos.Account;
@@ -38,6 +40,26 @@ public class AccountJobTests : IDisposable
         var welcome = Assert.Single(_host.Emails.Sent);
         Assert.Equal(("ann@example.com", "Welcome to Shop & Co", $"Hello {WebUtility.HtmlEncode("Ann <3")} (ann@example.com)", true),
             (welcome.To, welcome.Subject, welcome.Body, welcome.IsBodyHtml));
+    }
+
+    [Fact]
+    public async Task Both_registrations_report_a_welcome_email_the_mail_server_refuses()
+    {
+        using var host = new TestHost(s => s.AddSingleton<IEmailService, RefusingEmailService>());
+        var account = host.Service<IAccountService>();
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            account.RegisterUser(new RegisterUserDto { Name = "Ann", Email = "ann@example.com", Password = "Password-1" }));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => account.LoginOrRegisterWithoutPassword("bob@example.com", "Bob"));
+    }
+
+    private class RefusingEmailService : IEmailService
+    {
+        public async Task Send(string to, string subject, string body, bool isBodyHtml)
+        {
+            await Task.Yield();
+            throw new InvalidOperationException("The mail server refused the message.");
+        }
     }
 
     [Fact]

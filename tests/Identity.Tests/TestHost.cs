@@ -30,7 +30,8 @@ public sealed class TestHost : IDisposable
     private static readonly InMemoryMongoServer _server = new(0);
     private readonly List<IServiceScope> _scopes = [];
 
-    public TestHost()
+    /// <param name="replaceStandIns">Registers a test's own services over the stand-ins.</param>
+    public TestHost(Action<IServiceCollection>? replaceStandIns = null)
     {
         Configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
@@ -65,6 +66,7 @@ public sealed class TestHost : IDisposable
 
         var services = new ServiceCollection();
         services.AddFrameworkStandIns(Configuration);
+        replaceStandIns?.Invoke(services);
 
         CallPrivate("AddIdentitySettings", services, Configuration);
         services.RegisterHandlers(typeof(Startup));

@@ -44,10 +44,8 @@ internal class RegisterUserUseCase :
         }
 
         await _userRepository.AddAsync(user);
-        // Neither publish is awaited, so the result returns without waiting for them and an
-        // exception they raise does not reach this caller.
-        PublishDomainEventsAsync(user.GetDomainEvents());
-        PublishIntegrationEvent(user);
+        await PublishDomainEventsAsync(user.GetDomainEvents());
+        await PublishIntegrationEvent(user);
         return CommandResult.Create("", user.Id);
     }
 

@@ -32,10 +32,8 @@ internal class RegisterUserWithoutPasswordUseCase :
         user.ConfirmEmail();
 
         await _userRepository.AddAsync(user);
-        // Publishing is started without awaiting, so failures in either publish are not reported
-        // to the caller.
-        PublishDomainEventsAsync(user.GetDomainEvents());
-        PublishIntegrationEvent(user);
+        await PublishDomainEventsAsync(user.GetDomainEvents());
+        await PublishIntegrationEvent(user);
         return CommandResult.Create("", user.Id);
     }
 
