@@ -41,13 +41,13 @@ namespace SeldeLia.DevKit.Identity.Infrastructure
         }
 
 
-        public async Task<Result<CommandResult>> RegisterUser(string name, string email, string pasword)
+        public async Task<Result<CommandResult>> RegisterUser(string name, string email, string password)
         {
             var dto = new RegisterUserDto
             {
                 Name = name,
                 Email = email,
-                Password = pasword
+                Password = password
             };
 
             return await _userService.RegisterUser(dto);
