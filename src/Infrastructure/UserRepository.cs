@@ -24,7 +24,7 @@ namespace SeldeLia.DevKit.Identity.Infrastructure
         }
 
 
-        #region Qurey Methods
+        #region Query Methods
 
         /// <summary>
         /// Exact, case-sensitive match. If several users share the e-mail, the first found is
@@ -46,7 +46,7 @@ namespace SeldeLia.DevKit.Identity.Infrastructure
             return await _users.Find(u => u.Mobile == mobile).FirstOrDefaultAsync();
         }
 
-        #endregion Qurey Methods
+        #endregion Query Methods
 
 
         #region Validation Methods
