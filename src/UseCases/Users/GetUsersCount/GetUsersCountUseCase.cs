@@ -23,10 +23,7 @@ namespace SeldeLia.DevKit.Identity.UseCases.Users.GetUsersCount
 
         public async Task<long> Handle(GetUsersCountRequest request, CancellationToken cancellationToken)
         {
-            // The result is a long count, not an entity, despite the variable name.
-            var entity = await _userRepository.GetUsersCount();
-
-            return entity;
+            return await _userRepository.GetUsersCount();
         }
     }
 }
