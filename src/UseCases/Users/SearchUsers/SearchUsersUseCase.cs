@@ -52,11 +52,11 @@ namespace SeldeLia.DevKit.Identity.UseCases.Users.SearchUsers
 
             // The mapped sequence is enumerated once here and then returned; values set in the
             // loop stay only if the map produces a materialized collection.
-            var usersdto = _mapper.Map<IEnumerable<GetUserDto>>(users);
+            var usersDto = _mapper.Map<IEnumerable<GetUserDto>>(users);
 
             // Two awaited calls per user run one after another; a page of 20 users costs 40 round
             // trips to the order and subscription services.
-            foreach (var user in usersdto)
+            foreach (var user in usersDto)
             {
                 user.OrdersCount = await _orderAccessorService.PaidOrdersCountByUserId(user.Id);
                 user.HasAnyActiveSubscription = await _subscriptionAccessorService.UserHasAnyActiveSubscription(user.Id);
@@ -65,7 +65,7 @@ namespace SeldeLia.DevKit.Identity.UseCases.Users.SearchUsers
             var response = new SearchOutputDto<GetUserDto>()
             {
                 TotalRecords = totalRecords,
-                Items = usersdto
+                Items = usersDto
             };
 
             return response;
