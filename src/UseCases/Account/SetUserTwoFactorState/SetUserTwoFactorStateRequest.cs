@@ -4,17 +4,16 @@ using SeldeLia.DevKit.Identity.Domain.Users;
 namespace SeldeLia.DevKit.Identity.UseCases.Account.SetUserTwoFactorState;
 
 /// <summary>
-/// Carries a TwoFactorState value rather than a boolean; the constructor parameter twoFactorStatus
-/// fills the TwoFactorState property.
+/// Carries a TwoFactorState value rather than a boolean.
 /// </summary>
 internal class SetUserTwoFactorStateRequest : BaseCommand
 {
     public SetUserTwoFactorStateRequest(
         string userId,
-        TwoFactorState twoFactorStatus)
+        TwoFactorState twoFactorState)
     {
         UserId = userId;
-        TwoFactorState = twoFactorStatus;
+        TwoFactorState = twoFactorState;
     }
 
     public string UserId { get; }
