@@ -33,10 +33,7 @@ public record Password : BaseValueObject
 
     public static Password CreateEmpty()
     {
-        var salt = string.Empty;
-        var hash = string.Empty;
-
-        return new Password(salt, hash);
+        return new Password(string.Empty, string.Empty);
     }
 
     /// <summary>

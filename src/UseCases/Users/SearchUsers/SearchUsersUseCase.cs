@@ -62,13 +62,11 @@ namespace SeldeLia.DevKit.Identity.UseCases.Users.SearchUsers
                 user.HasAnyActiveSubscription = await _subscriptionAccessorService.UserHasAnyActiveSubscription(user.Id);
             }
 
-            var response = new SearchOutputDto<GetUserDto>()
+            return new SearchOutputDto<GetUserDto>()
             {
                 TotalRecords = totalRecords,
                 Items = usersDto
             };
-
-            return response;
         }
     }
 }
